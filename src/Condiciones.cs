@@ -270,11 +270,11 @@ namespace CondicionesLib
                 /* Split de los pedazos de condiciones */
                 string[] vSplittersResult = pCondicion.Split(new string[] { "&&", "||" }, StringSplitOptions.None);
                 int vInicioConPosicion = 0;
-                bool vPrimeraVezBaseNull = false;
 
                 /* Recorremos los pedazos de condiciones resultantes del split */
                 for (int vCont = 0; vCont < vSplittersResult.Length; vInicioConPosicion += vSplittersResult[vCont].Length, vCont++)
                 {
+                    bool vPrimeraVezBaseNull = false;
                     /* Separamos la atributo a comparar de la comparacion. Lo que esta a la izq - casteado a un objecto, lo de la der el string */
                     string[] vSplit;
                     if (vSplittersResult[vCont].Contains('['))
@@ -853,7 +853,7 @@ namespace CondicionesLib
                         }
                         else if (!EsTablaEspecial(pNombreEntidad))
                         {
-                            if (vSplitComparaciones[0].Trim()[0] == '#' || vSplitComparaciones[1].Trim()[0] == '#')
+                            if (vSplitComparaciones[0].Trim()[0] == '#' || (vSplitComparaciones.Length > 1 && vSplitComparaciones[1].Trim()[0] == '#'))
                             {
                                 esRutina = true;
                                 if (pEvaluar)

@@ -85,7 +85,7 @@ namespace CondicionesLib
                 codigo = pCondicion,
                 descripcion = cond!=null?cond.descripcion:pCondicion,
                 entidadbase = this.GetEntidadBase(ListaCampos, ListaCamposRutina, Condicion),
-                stringcondicion = cond7.Substring(1,cond7.Length-4)
+                stringcondicion = cond7.Substring(1,cond7.Length-4).Replace("''", "'")
             };
             return ret;
         }

@@ -1,0 +1,42 @@
+using PSIGDatos;
+using PsigInterfaces;
+using Xunit;
+
+namespace CondicionesLib.Tests
+{
+    public class MantenimientoTests
+    {
+        [Fact]
+        public void ExisteCondicionYGetCondicion_EncuentranLaFilaInsertadaYNadaMas()
+        {
+            AmbienteDeEjecucion vAmbiente = BaseDePrueba.Crear();
+            vAmbiente.ContextEmpresa.Database.ExecuteSqlCommand("INSERT INTO condicion VALUES ('USD', 'En dólares', 'facturas_cabezal', 'moneda == ''USD''')");
+            Utils vUtils = new Utils(vAmbiente);
+
+            Assert.True(vUtils.ExisteCondicion("USD"));
+            Assert.False(vUtils.ExisteCondicion("EUR"));
+            Assert.Equal("moneda == 'USD'", vUtils.GetCondicion("USD").stringcondicion);
+            Assert.Null(vUtils.GetCondicion("EUR"));
+        }
+
+        [Fact]
+        public void InsertUpdateDelete_QuedanEnLaBaseYEvaluarUsaElTextoNuevo()
+        {
+            AmbienteDeEjecucion vAmbiente = BaseDePrueba.Crear();
+            Condiciones vCondiciones = new Condiciones();
+            vCondiciones.SetAmbienteDeEjecucion(vAmbiente);
+            vCondiciones.EjecutarConsultaInsert("A", "Primera", "facturas_linea", "familia == '01'");
+            vCondiciones.EjecutarConsultaInsert("B", "Segunda", "facturas_cabezal", "moneda == 'EUR'");
+            vCondiciones.EjecutarConsultaUpdate("A", "Cambiada", "facturas_cabezal", "moneda == 'USD' && total > 100");
+            vCondiciones.EjecutarConsultaDelete("B");
+
+            Utils vUtils = new Utils(vAmbiente);
+            condicion vCondicion = vUtils.GetCondicion("A");
+            Assert.Equal(new[] { "Cambiada", "facturas_cabezal", "moneda == 'USD' && total > 100" }, new[] { vCondicion.descripcion, vCondicion.entidadbase, vCondicion.stringcondicion });
+            Assert.False(vUtils.ExisteCondicion("B"));
+            Assert.Null(vUtils.GetCondicion("B"));
+            Assert.Equal(1, vCondiciones.Evaluar(vAmbiente, "A", BaseDePrueba.Factura(vAmbiente, 1)).resultado);
+            Assert.Equal(0, vCondiciones.Evaluar(vAmbiente, "A", BaseDePrueba.Factura(vAmbiente, 7)).resultado);
+        }
+    }
+}
