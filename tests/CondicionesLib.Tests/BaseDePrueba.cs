@@ -32,9 +32,9 @@ namespace CondicionesLib.Tests
             using (EmpresaEntities vContexto = new EmpresaEntities(vArchivo))
             {
                 vContexto.parstk.Add(new parstk() { codigo = "1", caractfami = 2, caractgrupo = 2, caractsubgrupo = 2 });
-                vContexto.facturas_cabezal.Add(new facturas_cabezal() { fecha = Fecha1, tipodoc = "FA", numero = 1, moneda = "USD", total = 150, cliente = "C1", vendedor = 3, tdatoaux1 = "S", sdatoaux1 = "ABC" });
+                vContexto.facturas_cabezal.Add(new facturas_cabezal() { fecha = Fecha1, tipodoc = "FA", numero = 1, moneda = "USD", total = 150, cliente = "C1", vendedor = 3, condfact = "OTRA", tdatoaux1 = "S", sdatoaux1 = "ABC" });
                 vContexto.facturas_cabezal.Add(new facturas_cabezal() { fecha = Fecha2, tipodoc = "FA", numero = 2, moneda = "EUR", total = 200, cliente = "C2", tdatoaux1 = "F", fdatoaux1 = Fecha1 });
-                vContexto.facturas_cabezal.Add(new facturas_cabezal() { fecha = Fecha3, tipodoc = "FA", numero = 7, moneda = "USD", total = 50, cliente = "C1" });
+                vContexto.facturas_cabezal.Add(new facturas_cabezal() { fecha = Fecha3, tipodoc = "FA", numero = 7, moneda = "USD", total = 50, cliente = "C1", condfact = "OTRA" });
                 vContexto.facturas_enlaces.Add(new facturas_enlaces() { fecha = Fecha1, tipodoc = "FA", numero = 1, fila = 1, tipodocrel = "R", numerorel = 10, fecharel = Fecha1 });
                 vContexto.facturas_enlaces.Add(new facturas_enlaces() { fecha = Fecha1, tipodoc = "FA", numero = 1, fila = 2, tipodocrel = "N", numerorel = 11, fecharel = Fecha1 });
                 vContexto.facturas_enlaces.Add(new facturas_enlaces() { fecha = Fecha3, tipodoc = "FA", numero = 7, fila = 1, tipodocrel = "N", numerorel = 12, fecharel = Fecha3 });
