@@ -41,7 +41,7 @@ namespace CondicionesLib.Tests
         [InlineData("moneda == 'EUR' || total < 100", 7, 1)]
         [InlineData("moneda == 'EUR' || total < 100", 1, 0)]
         [InlineData("(moneda == 'X' || total > 100) && cliente == 'C1'", 1, 1)]
-        [InlineData("(moneda == 'X' || total > 100) && cliente == 'C1'", 2, 0)]
+        [InlineData("(moneda == 'X' || total > 100) && cliente == 'C1'", 7, 0)]
         [InlineData("[facturas_enlaces(fila=1)].tipodocrel == 'R'", 1, 1)]
         [InlineData("[facturas_enlaces(fila=2)].tipodocrel == 'R'", 1, 0)]
         [InlineData("[ParametrosSistema()].caractfami == 2", 1, 1)]
