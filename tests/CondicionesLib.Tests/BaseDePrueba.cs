@@ -51,6 +51,17 @@ namespace CondicionesLib.Tests
         }
 
         /// <summary>
+        /// Condiciones sobre una base nueva, como las usan sus llamadores: SetAmbienteDeEjecucion primero.
+        /// </summary>
+        public static Condiciones CrearCondiciones(out AmbienteDeEjecucion pAmbiente)
+        {
+            pAmbiente = Crear();
+            Condiciones vCondiciones = new Condiciones();
+            vCondiciones.SetAmbienteDeEjecucion(pAmbiente);
+            return vCondiciones;
+        }
+
+        /// <summary>
         /// La factura FA de ese número, leída por el contexto del ambiente (un proxy de EF).
         /// </summary>
         public static facturas_cabezal Factura(AmbienteDeEjecucion pAmbiente, decimal pNumero)

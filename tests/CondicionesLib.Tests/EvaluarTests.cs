@@ -8,19 +8,11 @@ namespace CondicionesLib.Tests
 {
     public class EvaluarTests
     {
-        private static Condiciones ConAmbiente(out AmbienteDeEjecucion pAmbiente)
-        {
-            pAmbiente = BaseDePrueba.Crear();
-            Condiciones vCondiciones = new Condiciones();
-            vCondiciones.SetAmbienteDeEjecucion(pAmbiente);
-            return vCondiciones;
-        }
-
         [Fact]
         public void EvaluarPorCodigo_DaUnoSoloALaFacturaQueCumple_EnCualquierOrden()
         {
             AmbienteDeEjecucion vAmbiente;
-            Condiciones vCondiciones = ConAmbiente(out vAmbiente);
+            Condiciones vCondiciones = BaseDePrueba.CrearCondiciones(out vAmbiente);
             vCondiciones.EjecutarConsultaInsert("DOLARES", "d", "facturas_cabezal", "moneda == 'USD' && total > 100");
             vCondiciones.EjecutarConsultaInsert("DOLARES2", "d", "facturas_cabezal", "total > 100 && moneda == 'USD'");
 
@@ -54,7 +46,7 @@ namespace CondicionesLib.Tests
         public void EvaluarTexto_ReglasSobreElCabezal(string pCondicion, int pNumero, int pResultado)
         {
             AmbienteDeEjecucion vAmbiente;
-            Condiciones vCondiciones = ConAmbiente(out vAmbiente);
+            Condiciones vCondiciones = BaseDePrueba.CrearCondiciones(out vAmbiente);
             vAmbiente.ContextEmpresa.Database.ExecuteSqlCommand("INSERT INTO condicion VALUES ('OTRA', 'd', 'facturas_cabezal', 'total > 100')");
 
             Assert.Equal(pResultado, vCondiciones.Evaluar(pCondicion, BaseDePrueba.Factura(vAmbiente, pNumero), "facturas_cabezal").resultado);
@@ -77,7 +69,7 @@ namespace CondicionesLib.Tests
         public void EvaluarTexto_ReglasSobreLaLinea(string pCondicion, int pNumero, int pFila, int pResultado)
         {
             AmbienteDeEjecucion vAmbiente;
-            Condiciones vCondiciones = ConAmbiente(out vAmbiente);
+            Condiciones vCondiciones = BaseDePrueba.CrearCondiciones(out vAmbiente);
             facturas_linea vLinea = vAmbiente.ContextEmpresa.facturas_linea.Single(x => x.numero == pNumero && x.fila == pFila);
 
             Assert.Equal(pResultado, vCondiciones.Evaluar(pCondicion, vLinea, "facturas_linea").resultado);
@@ -87,7 +79,7 @@ namespace CondicionesLib.Tests
         public void EvaluarTexto_ListaVaciaSeBuscaEnLaBaseDeLaEmpresaODelSistema()
         {
             AmbienteDeEjecucion vAmbiente;
-            Condiciones vCondiciones = ConAmbiente(out vAmbiente);
+            Condiciones vCondiciones = BaseDePrueba.CrearCondiciones(out vAmbiente);
             facturas_cabezal vNueva = new facturas_cabezal() { fecha = BaseDePrueba.Fecha1, tipodoc = "FA", numero = 1 };
             string vSistema = BaseDePrueba.CrearArchivo();
             using (SevenAuthEntities vContexto = new SevenAuthEntities(vSistema))
@@ -106,7 +98,7 @@ namespace CondicionesLib.Tests
         public void Sintaxis_AceptaCamposConocidosYSenalaElCampoQueNoExiste()
         {
             AmbienteDeEjecucion vAmbiente;
-            Condiciones vCondiciones = ConAmbiente(out vAmbiente);
+            Condiciones vCondiciones = BaseDePrueba.CrearCondiciones(out vAmbiente);
 
             Assert.Equal(1, vCondiciones.Sintaxis("moneda == 'USD' && [facturas_enlaces()].tipodocrel == 'R' && [ParametrosSistema()].caractfami == 2", "facturas_cabezal", "facturas_cabezal").resultado);
             CondResultado vMal = vCondiciones.Sintaxis("moneda == 'USD' && inexistente == 1", BaseDePrueba.Factura(vAmbiente, 1), "facturas_cabezal");

@@ -10,9 +10,8 @@ namespace CondicionesLib.Tests
         [Fact]
         public void Obtener_LeeCabezalLineasCreditosYEnlacesDeCadaFactura()
         {
-            AmbienteDeEjecucion vAmbiente = BaseDePrueba.Crear();
-            Condiciones vCondiciones = new Condiciones();
-            vCondiciones.SetAmbienteDeEjecucion(vAmbiente);
+            AmbienteDeEjecucion vAmbiente;
+            Condiciones vCondiciones = BaseDePrueba.CrearCondiciones(out vAmbiente);
 
             Assert.Equal("USD", vCondiciones.ObtenerFacturasCabezal(BaseDePrueba.Fecha1, "FA", 1).moneda);
             Assert.Equal(new[] { "010203", "019988" }, vCondiciones.ObtenerFacturasLineas(BaseDePrueba.Fecha1, "FA", 1).Select(x => x.familia));

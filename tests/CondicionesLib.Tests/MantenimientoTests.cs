@@ -22,9 +22,8 @@ namespace CondicionesLib.Tests
         [Fact]
         public void InsertUpdateDelete_QuedanEnLaBaseYEvaluarUsaElTextoNuevo()
         {
-            AmbienteDeEjecucion vAmbiente = BaseDePrueba.Crear();
-            Condiciones vCondiciones = new Condiciones();
-            vCondiciones.SetAmbienteDeEjecucion(vAmbiente);
+            AmbienteDeEjecucion vAmbiente;
+            Condiciones vCondiciones = BaseDePrueba.CrearCondiciones(out vAmbiente);
             vCondiciones.EjecutarConsultaInsert("A", "Primera", "facturas_linea", "familia == '01'");
             vCondiciones.EjecutarConsultaInsert("B", "Segunda", "facturas_cabezal", "moneda == 'EUR'");
             vCondiciones.EjecutarConsultaUpdate("A", "Cambiada", "facturas_cabezal", "moneda == 'USD' && total > 100");

@@ -71,9 +71,8 @@ namespace CondicionesLib.Tests
         [Fact]
         public void Rutinas_SeEvaluanConLaLibreriaPorDefectoOLaDelLlamador()
         {
-            AmbienteDeEjecucion vAmbiente = BaseDePrueba.Crear();
-            Condiciones vPorDefecto = new Condiciones();
-            vPorDefecto.SetAmbienteDeEjecucion(vAmbiente);
+            AmbienteDeEjecucion vAmbiente;
+            Condiciones vPorDefecto = BaseDePrueba.CrearCondiciones(out vAmbiente);
             Condiciones vOtra = new Condiciones(FactoryManejadores.GetManejador(vAmbiente, UtilesGral.GetManejadorClass("ManejadorFactura"), true), new NegocioPSIG(), "OtraLibreria");
             vOtra.SetAmbienteDeEjecucion(vAmbiente);
 
@@ -87,9 +86,8 @@ namespace CondicionesLib.Tests
         [Fact]
         public void Rutinas_LaQueNoExisteDaErrorYElWhereLlevaSuQuery()
         {
-            AmbienteDeEjecucion vAmbiente = BaseDePrueba.Crear();
-            Condiciones vCondiciones = new Condiciones();
-            vCondiciones.SetAmbienteDeEjecucion(vAmbiente);
+            AmbienteDeEjecucion vAmbiente;
+            Condiciones vCondiciones = BaseDePrueba.CrearCondiciones(out vAmbiente);
             vCondiciones.EjecutarConsultaInsert("EXPO", "d", "facturas_cabezal", "total > 100 && #ESEXPORTACION == true");
 
             CondResultado vResultado = vCondiciones.Evaluar("#NOEXISTE == true", BaseDePrueba.Factura(vAmbiente, 1), "facturas_cabezal");
