@@ -9,7 +9,6 @@ namespace ExpressionEvaluator
 {
     public enum CompiledExpressionType
     {
-        Expression,
         BooleanExpression
     }
 
@@ -42,8 +41,8 @@ namespace ExpressionEvaluator
             {
                 vInterprete.SetVariable(vSimbolo.Key, vSimbolo.Value, vSimbolo.Value == null ? typeof(object) : vSimbolo.Value.GetType());
             }
-            object vResultado = vInterprete.Eval(ConvertirTexto(StringToParse));
-            return ExpressionType == CompiledExpressionType.BooleanExpression ? Convert.ToBoolean(vResultado) : vResultado;
+            /* BooleanExpression, el único tipo que usan las condiciones */
+            return Convert.ToBoolean(vInterprete.Eval(ConvertirTexto(StringToParse)));
         }
 
         /* El texto llega como lo escriben las condiciones: termina en ';' y sus strings van entre
