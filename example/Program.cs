@@ -36,19 +36,28 @@ namespace CondicionesEjemplo
     {
         private static readonly DateTime mFecha = new DateTime(2024, 5, 2);
 
-        /* Crea la base desde schema.sql en su propia carpeta y la llena con unas pocas filas */
-        private static string CrearBase(string pArchivo)
+        /* Crea una base vacía desde schema.sql, en la carpeta del ejemplo */
+        private static EmpresaEntities CrearBase(string pArchivo)
         {
             File.Delete(pArchivo);
-            using (EmpresaEntities vContexto = new EmpresaEntities(pArchivo))
+            EmpresaEntities vContexto = new EmpresaEntities(pArchivo);
+            vContexto.Database.ExecuteSqlCommand(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PSIGDatos", "schema.sql")));
+            return vContexto;
+        }
+
+        private static string Texto(CondResultado pResultado)
+        {
+            return pResultado.resultado + (pResultado.resultado == -1 ? " (posición " + pResultado.posicion + ": " + pResultado.mensaje + ")" : "");
+        }
+
+        public static void Main()
+        {
+            string vCarpeta = Path.Combine(AppContext.BaseDirectory, "datos");
+            Directory.CreateDirectory(vCarpeta);
+            string vEmpresa = Path.Combine(vCarpeta, "empresa.db");
+            string vSistemaDb = Path.Combine(vCarpeta, "sistema.db");
+            using (EmpresaEntities vContexto = CrearBase(vEmpresa))
             {
-                vContexto.Database.ExecuteSqlCommand(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PSIGDatos", "schema.sql")));
-                if (pArchivo.EndsWith("sistema.db"))
-                {
-                    vContexto.facturas_enlaces.Add(new facturas_enlaces() { fecha = mFecha, tipodoc = "FA", numero = 3, fila = 1, tipodocrel = "R", numerorel = 90, fecharel = mFecha });
-                    vContexto.SaveChanges();
-                    return pArchivo;
-                }
                 vContexto.parstk.Add(new parstk() { codigo = "1", caractfami = 2, caractgrupo = 2, caractsubgrupo = 2 });
                 vContexto.facturas_cabezal.Add(new facturas_cabezal() { fecha = mFecha, tipodoc = "FA", numero = 1, moneda = "USD", total = 150, cliente = "C1" });
                 vContexto.facturas_cabezal.Add(new facturas_cabezal() { fecha = mFecha, tipodoc = "FA", numero = 2, moneda = "UYU", total = 80, cliente = "C2" });
@@ -63,20 +72,13 @@ namespace CondicionesEjemplo
                 vContexto.condiciones_lin.Add(new condiciones_lin() { condicion = "VIEJA", diferenciador = 2, fila = 1, campo = "CAB_TOT", tipo = "N", comp1 = "S", comp2 = "<", valornume = 100 });
                 vContexto.SaveChanges();
             }
-            return pArchivo;
-        }
-
-        private static string Texto(CondResultado pResultado)
-        {
-            return pResultado.resultado + (pResultado.resultado == -1 ? " (posición " + pResultado.posicion + ": " + pResultado.mensaje + ")" : "");
-        }
-
-        public static void Main()
-        {
-            string vCarpeta = Path.Combine(AppContext.BaseDirectory, "datos");
-            Directory.CreateDirectory(vCarpeta);
-            AmbienteDeEjecucion vAmbiente = new AmbienteDeEjecucion(CrearBase(Path.Combine(vCarpeta, "empresa.db")));
-            SevenAuthEntities vSistema = new SevenAuthEntities(CrearBase(Path.Combine(vCarpeta, "sistema.db")));
+            using (EmpresaEntities vContexto = CrearBase(vSistemaDb))
+            {
+                vContexto.facturas_enlaces.Add(new facturas_enlaces() { fecha = mFecha, tipodoc = "FA", numero = 3, fila = 1, tipodocrel = "R", numerorel = 90, fecharel = mFecha });
+                vContexto.SaveChanges();
+            }
+            AmbienteDeEjecucion vAmbiente = new AmbienteDeEjecucion(vEmpresa);
+            SevenAuthEntities vSistema = new SevenAuthEntities(vSistemaDb);
             Condiciones vCondiciones = new Condiciones();
             vCondiciones.SetAmbienteDeEjecucion(vAmbiente);
             facturas_cabezal vFactura1 = vAmbiente.ContextEmpresa.facturas_cabezal.Single(x => x.numero == 1);
@@ -100,7 +102,8 @@ namespace CondicionesEjemplo
             vCondiciones.EjecutarConsultaInsert("BORRAR", "A borrar", "facturas_cabezal", "cliente == 'C2'");
             vCondiciones.EjecutarConsultaUpdate("NUEVA", "Nueva cambiada", "facturas_cabezal", "cliente == 'C2'");
             vCondiciones.EjecutarConsultaDelete("BORRAR");
-            Console.WriteLine("J7 NUEVA: " + vUtils.GetCondicion("NUEVA").descripcion + " / " + vUtils.GetCondicion("NUEVA").stringcondicion + "; existe BORRAR: " + vUtils.ExisteCondicion("BORRAR"));
+            condicion vNueva = vUtils.GetCondicion("NUEVA");
+            Console.WriteLine("J7 NUEVA: " + vNueva.descripcion + " / " + vNueva.stringcondicion + "; existe BORRAR: " + vUtils.ExisteCondicion("BORRAR"));
 
             condicion vConvertida = vUtils.GetCondicion7FromCondicion6("VIEJA");
             vCondiciones.EjecutarConsultaInsert(vConvertida.codigo, vConvertida.descripcion, vConvertida.entidadbase, vConvertida.stringcondicion);
