@@ -65,8 +65,8 @@ namespace CondicionesEjemplo
                 vContexto.facturas_linea.Add(new facturas_linea() { fecha = mFecha, tipodoc = "FA", numero = 1, fila = 1, codlinea = "S", servicio = "S01", familia = "010203", cantidad = 1, importe = 150 });
                 vContexto.creditos_cab.Add(new creditos_cab() { numerocredito = 10, fecha = mFecha, tipodoc = "FA", numero = 1 });
                 vContexto.creditos_lin.Add(new creditos_lin() { numerocredito = 10, fila = 1, concepto = "CUOTA", importe = 75, moneda = "USD", cuotas = 2, fechavto = mFecha });
-                vContexto.condicion.Add(new condicion() { codigo = "DOLARES", descripcion = "En dólares y más de 100", entidadbase = "facturas_cabezal", stringcondicion = "moneda == 'USD' && total > 100" });
-                vContexto.condicion.Add(new condicion() { codigo = "EXPO", descripcion = "Exportación", entidadbase = "facturas_cabezal", stringcondicion = "total > 10 && #ESEXPORTACION == true" });
+                vContexto.Set<condicion>().Add(new condicion() { codigo = "DOLARES", descripcion = "En dólares y más de 100", entidadbase = "facturas_cabezal", stringcondicion = "moneda == 'USD' && total > 100" });
+                vContexto.Set<condicion>().Add(new condicion() { codigo = "EXPO", descripcion = "Exportación", entidadbase = "facturas_cabezal", stringcondicion = "total > 10 && #ESEXPORTACION == true" });
                 vContexto.condiciones_cab.Add(new condiciones_cab() { condicion = "VIEJA", descripcion = "Condición vieja: pesos o menos de 100" });
                 vContexto.condiciones_lin.Add(new condiciones_lin() { condicion = "VIEJA", diferenciador = 1, fila = 1, campo = "CAB_MON", tipo = "A", comp1 = "S", comp2 = "=", valoralfa = "UYU" });
                 vContexto.condiciones_lin.Add(new condiciones_lin() { condicion = "VIEJA", diferenciador = 2, fila = 1, campo = "CAB_TOT", tipo = "N", comp1 = "S", comp2 = "<", valornume = 100 });

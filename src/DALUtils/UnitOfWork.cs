@@ -24,7 +24,7 @@ namespace DALUtils
     }
 
     /// <summary>
-    /// Consultas sobre el conjunto de una entidad.
+    /// Consultas sobre el conjunto de una entidad, sin seguimiento: leen la base como está ahora.
     /// </summary>
     public class Repositorio<T> where T : class
     {
@@ -42,7 +42,7 @@ namespace DALUtils
 
         public IQueryable<T> Where(Expression<Func<T, bool>> pPredicado)
         {
-            return mConjunto.Where(pPredicado);
+            return mConjunto.AsNoTracking().Where(pPredicado);
         }
     }
 }

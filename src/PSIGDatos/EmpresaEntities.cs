@@ -1,5 +1,6 @@
 using System.Data.Entity;
 using System.Data.Entity.Core.Common;
+using System.Data.Entity.Infrastructure;
 using System.Data.Entity.ModelConfiguration.Conventions;
 using System.Data.SQLite;
 using System.Data.SQLite.EF6;
@@ -36,7 +37,11 @@ namespace PSIGDatos
         {
         }
 
-        public virtual DbSet<condicion> condicion { get; set; }
+        /// <summary>
+        /// Las condiciones se mantienen con SQL directo (Condiciones.EjecutarConsulta...), que el
+        /// seguimiento de cambios no ve: se leen sin seguimiento para que cada lectura traiga la fila actual.
+        /// </summary>
+        public virtual DbQuery<condicion> condicion { get { return Set<condicion>().AsNoTracking(); } }
         public virtual DbSet<condiciones_cab> condiciones_cab { get; set; }
         public virtual DbSet<condiciones_lin> condiciones_lin { get; set; }
         public virtual DbSet<entidadpsig> entidadpsig { get; set; }
