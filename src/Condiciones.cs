@@ -491,7 +491,7 @@ namespace CondicionesLib
                                 return (new CondResultado() { resultado = 0, posicion = pPosicion, mensaje = "" });
                             }
                         }
-                        string[] operadores = { "==", "!=", "<", "<=", ">=", ">" };
+                        string[] operadores = { "==", "!=", "<=", "<", ">=", ">" };
                         string[] operadoresYLuego = vCond.Split(operadores, StringSplitOptions.None);
 
                         if (operadoresYLuego.Count() > 1)
@@ -545,7 +545,7 @@ namespace CondicionesLib
                                 }
                                 else
                                 {
-                                    vPedazoQuery = vPedazoQuery + " exists ( SELECT 1 from " + pNombreEntidad + " where " + pCamposJoin + " and " + pNombreEntidad + "." + vNombreCampo + " " + GetOperadorQuery(vOperador) + " " + (operadoresYLuego[1].Trim());
+                                    vPedazoQuery = vPedazoQuery + " exists ( SELECT 1 from " + pNombreEntidad + " where " + pCamposJoin + " and " + pNombreEntidad + "." + vNombreCampo + " " + GetOperadorQuery(vOperador) + " " + (operadoresYLuego[1].Trim()) + " ) ";
                                 }
                             }
                             continue;
@@ -579,7 +579,7 @@ namespace CondicionesLib
                         else if (vCond.Contains(">="))
                         {
                             vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " >= " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " >= " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " >= " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
                         }
                         else if (vCond.Contains(">"))
                         {
@@ -631,7 +631,7 @@ namespace CondicionesLib
                         else if (vCond.Contains(">="))
                         {
                             vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " >= " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " (codlinea != \"S\" &&  rubro.CompareTo(" + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ") >= 0";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro.CompareTo(" + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ") >= 0";
                         }
                         else if (vCond.Contains(">"))
                         {
@@ -682,7 +682,7 @@ namespace CondicionesLib
                         pEntidadBase.GetType().GetProperty(vSplitComparaciones[0].Trim()) != null &&
                         pEntidadBase.GetType().GetProperty(vSplitComparaciones[0].Trim()).GetValue(pEntidadBase, null) == null)
                     {
-                        if (pEvaluar && (vSplitComparaciones[1].Trim(' ') != "null;"))
+                        if (pEvaluar && (vSplitComparaciones[1].Trim(' ') != "null"))
                         {
                             return (new CondResultado() { resultado = -1, posicion = pPosicion, mensaje = "La propiedad " + vSplitComparaciones[0].Trim(' ') + "es null y se quiere comparar su valor con " + vSplitComparaciones[1].Trim(' ') });
                         }
@@ -782,7 +782,7 @@ namespace CondicionesLib
                                         vPedazoQuery = vPedazoQuery + " exists ( SELECT 1 from " + pNombreEntidad + " where " + "( ";
                                         vPrimeraVez = true;
                                     }
-                                    vPedazoQuery = vPedazoQuery + " and " + "(" + (pCamposJoin) + " and " + GetQueryCondicion(vCondicionDB, pAliasEntidadBase) + ")" + " or ";
+                                    vPedazoQuery = vPedazoQuery + "(" + (pCamposJoin) + " and " + GetQueryCondicion(vCondicionDB, pAliasEntidadBase) + ")" + " or ";
                                 }
                             }
 
@@ -820,7 +820,7 @@ namespace CondicionesLib
                         if (vPropiedad != null || (vAtributoMetadata != null && vSplitComparaciones[1].Trim()[0] != '#'))
                         {
                             /* Los decimales se comparan aca y la condicion queda resuelta como true o false */
-                            if (pEvaluar && vPropiedad.GetValue(pEntidadBase, null).GetType().FullName.Equals("System.Decimal"))
+                            if (pEvaluar && vPropiedad.GetValue(pEntidadBase, null) != null && vPropiedad.GetValue(pEntidadBase, null).GetType().FullName.Equals("System.Decimal"))
                             {
                                 vPrimeraVezBaseNull = true;
                                 decimal vValorCondicion = System.Convert.ToDecimal(vSplitComparaciones[1].Trim(' '), CultureInfo.InvariantCulture);
@@ -929,7 +929,7 @@ namespace CondicionesLib
 
                         /* Si no tiene que evaluar no lo va a evaluar! lo va a dejar siempre valido, SOLO chequea sintaxis de lo que va a escribir en el archivo */
                         /* vCond es la condición completa, la necesito parser y tomar el primer operador */
-                        string[] vOperadores2 = { "==", "!=", "<", "<=", ">=", ">" };
+                        string[] vOperadores2 = { "==", "!=", "<=", "<", ">=", ">" };
                         string[] vResultadoOperadores2 = vCond.Split(vOperadores2, StringSplitOptions.None);
 
                         /* InicioIndex + la posicion dt este string + length de los splitters */
@@ -1333,7 +1333,6 @@ namespace CondicionesLib
                             return vResultado;
                         }
                     }
-                    return null;
                 }
                 else
                 {

@@ -36,7 +36,7 @@ namespace CondicionesLib
 
         /// <summary>
         /// Builds a new condicion from the legacy rows; the table size is the highest diferenciador
-        /// and fila found for the code.
+        /// and fila found for the code. Returns null when the code has no rows to convert.
         /// </summary>
         public PSIGDatos.condicion GetCondicion7FromCondicion6(string pCondicion) {
             List<string> ListaCampos = new List<string>();
@@ -70,13 +70,17 @@ namespace CondicionesLib
             }
 
             string Condicion = this.GetInsertConsulta(i, j, pCondicion, ListaCampos, ListaCamposRutina);
+            if (string.IsNullOrEmpty(Condicion))
+            {
+                return null;
+            }
             // The placeholders {0}, {1}... in the insert text are filled in order: entity name
             // first, then one value per field.
             string StringCondicion = string.Format(this.GetConsultaInsertCondicion7ConParametros(i, j, pCondicion, ref Parametros), Parametros.ToArray());
 
-            // Field 6 of the comma-split INSERT is the condition string; a comma inside any value
-            // would shift this index.
-            var cond7 = StringCondicion.Split(new char[] { ',' })[6];
+            // The condition string is the fourth value of the INSERT; the split on the quotes around
+            // the commas between values stops there, so commas inside the code or the condition stay.
+            var cond7 = StringCondicion.Split(new string[] { "','" }, 4, StringSplitOptions.None)[3];
 
             // The description falls back to the code itself when no header row exists.
             PSIGDatos.condiciones_cab cond = mUnitOfWork.Repository<condiciones_cab>().Where(c => c.condicion == pCondicion).FirstOrDefault();
@@ -85,7 +89,7 @@ namespace CondicionesLib
                 codigo = pCondicion,
                 descripcion = cond!=null?cond.descripcion:pCondicion,
                 entidadbase = this.GetEntidadBase(ListaCampos, ListaCamposRutina, Condicion),
-                stringcondicion = cond7.Substring(1,cond7.Length-4).Replace("''", "'")
+                stringcondicion = cond7.Substring(0,cond7.Length-3).Replace("''", "'")
             };
             return ret;
         }
@@ -238,6 +242,7 @@ namespace CondicionesLib
             int cantCampos = 0;
             for (int i = 1; i <= pCantDiferenciadores; i++)
             {
+                int vCamposAntesDelDiferenciador = cantCampos;
                 for (int j = 1; j <= pCantFilas; j++)
                 {
                     var decisionTableRow = mUnitOfWork.Repository<PSIGDatos.condiciones_lin>().
@@ -286,8 +291,7 @@ namespace CondicionesLib
                         pListaCamposRutina.Add(decisionTableRow.campo);
 
                         // Field codes are read from position 4 on; for the CRE0 family, suffixes
-                        // 01 to 07 map to P1 to P7 and any other suffix adds no entry, which
-                        // shifts the list against the placeholders.
+                        // 01 to 07 map to P1 to P7 and any other suffix is kept as it is.
                         if (decisionTableRow.campo.Contains("CRE0"))
                         {
                             if (decisionTableRow.campo.Substring(4) == "01")
@@ -318,19 +322,23 @@ namespace CondicionesLib
                             {
                                 pListaCampos.Add("P7");
                             }
+                            else
+                            {
+                                pListaCampos.Add(decisionTableRow.campo.Substring(4));
+                            }
                         }
                         else {
                             pListaCampos.Add(decisionTableRow.campo.Substring(4));                                
                         }
 
-                        // Only the very first cell opens the INSERT; if cell (1,1) is missing, the
-                        // later parts have no prefix.
-                        if (i == 1 && j == 1)
+                        // The first cell found opens the INSERT, and the first one of each later
+                        // diferenciador opens its group with ||, whichever fila they are in.
+                        if (string.IsNullOrEmpty(consulta))
                         {
                             if (decisionTableRow.tipo == "A")
                             {
                                 consulta += "INSERT into Condicion (Codigo,Descripcion,EntidadBase,StringCondicion) VALUES ('" +
-                                pCondicion + "','" + pCondicion + "','{0}','({" + cantCampos + "} " + comparador + " ''" + decisionTableRow.valoralfa + "'')";
+                                pCondicion + "','" + pCondicion + "','{0}','({" + cantCampos + "} " + comparador + " ''" + decisionTableRow.valoralfa?.Replace("{", "{{").Replace("}", "}}") + "'')";
                             }
                             else if (decisionTableRow.tipo == "N")
                             {
@@ -338,11 +346,11 @@ namespace CondicionesLib
                                 pCondicion + "','" + pCondicion + "','{0}','({" + cantCampos + "} " + comparador + " " + decisionTableRow.valornume.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + ")";
                             }
                         }
-                        else if (j == 1)
+                        else if (cantCampos == vCamposAntesDelDiferenciador + 1)
                         {
                             if (decisionTableRow.tipo == "A")
                             {
-                                consulta += " || ({" + cantCampos + "} " + comparador + " ''" + decisionTableRow.valoralfa + "'')";
+                                consulta += " || ({" + cantCampos + "} " + comparador + " ''" + decisionTableRow.valoralfa?.Replace("{", "{{").Replace("}", "}}") + "'')";
                             }
                             else if (decisionTableRow.tipo == "N")
                             {
@@ -351,7 +359,7 @@ namespace CondicionesLib
                         } else {
                             if (decisionTableRow.tipo == "A")
                             {
-                                consulta += " && ({" + cantCampos + "} " + comparador + " ''" + decisionTableRow.valoralfa + "'')";
+                                consulta += " && ({" + cantCampos + "} " + comparador + " ''" + decisionTableRow.valoralfa?.Replace("{", "{{").Replace("}", "}}") + "'')";
                             }
                             else if (decisionTableRow.tipo == "N")
                             {

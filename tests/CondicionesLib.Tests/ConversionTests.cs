@@ -41,6 +41,8 @@ namespace CondicionesLib.Tests
         [InlineData("facturas_cabezal", "([facturas_enlaces(fila=1)].tipodocrel  ==  'R')", "C 1 1 ENL_E1 A S = R")]
         [InlineData("creditos_lin", "(concepto  ==  'CUOTA') && ([creditos_cab()].[facturas_cabezal()].moneda  ==  'USD')", "C 1 1 CRE001 A S = CUOTA", "C 1 2 CAB_MON A S = USD")]
         [InlineData(null, "(#XXX_RUT  !=  '')", "C 1 1 XXX_RUT A N = ")]
+        [InlineData("facturas_cabezal", "(moneda  ==  'U,S')", "C 1 1 CAB_MON A S = U,S")]
+        [InlineData("facturas_cabezal", "(moneda  ==  'USD') || (total  >  100.00)", "C 1 1 CAB_MON A S = USD", "C 2 2 CAB_TOT N S > 100")]
         public void GetCondicion7FromCondicion6_LaEntidadBaseSigueLaPrioridadDeLosCampos(string pEntidadBase, string pStringCondicion, params string[] pCeldas)
         {
             condicion vNueva = new Utils(ConCondicionesViejas(pCeldas)).GetCondicion7FromCondicion6("C");
@@ -49,11 +51,12 @@ namespace CondicionesLib.Tests
         }
 
         [Fact]
-        public void GetCondicion7FromCondicion6_CreditoConLineaEsIncorrecta()
+        public void GetCondicion7FromCondicion6_CreditoConLineaEsIncorrectaYSinFilasNoHayCondicion()
         {
             AmbienteDeEjecucion vAmbiente = ConCondicionesViejas("C 1 1 CRE001 A S = CUOTA", "C 1 2 LIN_FAM A S = 01");
 
             Assert.StartsWith("Hay una condición incorrecta", Assert.Throws<Exception>(() => new Utils(vAmbiente).GetCondicion7FromCondicion6("C")).Message);
+            Assert.Null(new Utils(vAmbiente).GetCondicion7FromCondicion6("NINGUNA"));
         }
     }
 }

@@ -30,15 +30,18 @@ namespace CondicionesLib.Tests
         [InlineData("fecha > 20240101", 7, 0)]
         [InlineData("vendedor == 3", 1, 1)]
         [InlineData("vendedor == 3", 2, -1)]
+        [InlineData("vendedor == null", 2, 1)]
         [InlineData("moneda == 'EUR' || total < 100", 7, 1)]
         [InlineData("moneda == 'EUR' || total < 100", 1, 0)]
         [InlineData("(moneda == 'X' || total > 100) && cliente == 'C1'", 1, 1)]
         [InlineData("(moneda == 'X' || total > 100) && cliente == 'C1'", 7, 0)]
         [InlineData("[facturas_enlaces(fila=1)].tipodocrel == 'R'", 1, 1)]
         [InlineData("[facturas_enlaces(fila=2)].tipodocrel == 'R'", 1, 0)]
+        [InlineData("[facturas_enlaces(fila=3)].tipodocrel == 'R'", 1, 0)]
         [InlineData("[ParametrosSistema()].caractfami == 2", 1, 1)]
         [InlineData("datoaux1 == 'ABC'", 1, 1)]
         [InlineData("datoaux1 == 20240310", 2, 1)]
+        [InlineData("datoaux1 >= 20240301", 2, 1)]
         [InlineData("OTRA == true && moneda == 'USD'", 1, 1)]
         [InlineData("OTRA == true && moneda == 'USD'", 7, 0)]
         [InlineData("#condfact == true", 1, 1)]
@@ -66,6 +69,7 @@ namespace CondicionesLib.Tests
         [InlineData("servicio == 'S01'", 1, 1, 1)]
         [InlineData("servicio == 'S01'", 1, 2, 1)]
         [InlineData("servicio == 'S01'", 2, 1, 0)]
+        [InlineData("servicio >= 'S01'", 1, 2, 1)]
         public void EvaluarTexto_ReglasSobreLaLinea(string pCondicion, int pNumero, int pFila, int pResultado)
         {
             AmbienteDeEjecucion vAmbiente;

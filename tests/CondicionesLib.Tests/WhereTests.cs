@@ -28,6 +28,7 @@ namespace CondicionesLib.Tests
         [Theory]
         [InlineData("moneda == 'USD' || moneda == 'EUR'", 3)]
         [InlineData("moneda != 'USD' || total >= 150", 2)]
+        [InlineData("total <= 150", 2)]
         [InlineData("[facturas_enlaces()].tipodocrel == 'R'", 1)]
         [InlineData("[facturas_enlaces()].tipodocrel == 'N' && total < 100", 1)]
         public void GetWhereCondicion_OperadoresOYRelacionCuentanLoQueCumple(string pStringCondicion, int pCantidad)
