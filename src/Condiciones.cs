@@ -420,7 +420,6 @@ namespace CondicionesLib
                     /* El string a comparar */
                     /* Hacemos el split en dos partes. O(2) */
                     string[] vSplitComparaciones = vCond.Replace(";", "").Split(new string[] { "&&", "||", ">=", ">", "<=", "<", "==", "!=" }, StringSplitOptions.None);
-                    vCond.Split(' ');
                     string vDatoAuxQueryPart = "";
 
                     /* DATO AUXILIAR */
@@ -481,7 +480,6 @@ namespace CondicionesLib
                         if (pEvaluar)
                         {
                             object result = vCompiled.Eval();
-                            result.ToString();
                             if (result.ToString() == "True")
                             {
                                 continue;
@@ -558,43 +556,43 @@ namespace CondicionesLib
                     {
                         if (vCond.Contains("=="))
                         {
-                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " == " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " == " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " == " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " == " + vSplitComparaciones[1] + ")";
                         }
                         else if (vCond.Contains("!="))
                         {
-                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " != " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " != " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " != " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " != " + vSplitComparaciones[1] + ")";
                         }
                         else if (vCond.Contains("&&"))
                         {
-                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " && " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " && " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " && " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " && " + vSplitComparaciones[1] + ")";
                         }
                         else if (vCond.Contains("||"))
                         {
-                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " || " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " || " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " || " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " || " + vSplitComparaciones[1] + ")";
                         }
                         else if (vCond.Contains(">="))
                         {
-                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " >= " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " >= " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " >= " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " >= " + vSplitComparaciones[1] + ")";
                         }
                         else if (vCond.Contains(">"))
                         {
-                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " > " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " > " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " > " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " > " + vSplitComparaciones[1] + ")";
                         }
                         else if (vCond.Contains("<="))
                         {
-                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " <= " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " <= " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " <= " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " <= " + vSplitComparaciones[1] + ")";
                         }
                         else if (vCond.Contains("<"))
                         {
-                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " < " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " < " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = "(t" + vSplitComparaciones[0] + " == \"F\" &&  f" + vSplitComparaciones[0] + " < " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (t" + vSplitComparaciones[0] + " != \"F\" &&  s" + vSplitComparaciones[0] + " < " + vSplitComparaciones[1] + ")";
                         }
 
                         CondResultado vRecursiveResult = ParsearYEvaluarCondicion(vDatoAuxQueryPart, pEntidadBase, pNombreEntidad, pEvaluar, pPosicion, pPrimeraVezServicio, pVieneEntidadBaseNull, pSintaxis, pGetQuery, pAliasEntidadBase, (vPedazoQuery + " and "), pCamposJoin);
@@ -610,43 +608,43 @@ namespace CondicionesLib
                     {
                         if (vCond.Contains("=="))
                         {
-                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " == " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro == " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " == " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro == " + vSplitComparaciones[1] + ")";
                         }
                         else if (vCond.Contains("!="))
                         {
-                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " != " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro != " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " != " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro != " + vSplitComparaciones[1] + ")";
                         }
                         else if (vCond.Contains("&&"))
                         {
-                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " && " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro && " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " && " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro && " + vSplitComparaciones[1] + ")";
                         }
                         else if (vCond.Contains("||"))
                         {
-                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " || " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro || " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
+                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " || " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro || " + vSplitComparaciones[1] + ")";
                         }
                         else if (vCond.Contains(">="))
                         {
-                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " >= " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro.CompareTo(" + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ") >= 0";
+                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " >= " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro.CompareTo(" + vSplitComparaciones[1] + ") >= 0";
                         }
                         else if (vCond.Contains(">"))
                         {
-                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " > " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro.CompareTo(" + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ") > 0";
+                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " > " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro.CompareTo(" + vSplitComparaciones[1] + ") > 0";
                         }
                         else if (vCond.Contains("<="))
                         {
-                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " <= " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro.CompareTo(" + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ") <= 0";
+                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " <= " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro.CompareTo(" + vSplitComparaciones[1] + ") <= 0";
                         }
                         else if (vCond.Contains("<"))
                         {
-                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " < " + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ")";
-                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro.CompareTo(" + vSplitComparaciones[1].Substring(0, vSplitComparaciones[1].Length) + ") < 0";
+                            vDatoAuxQueryPart = "(codlinea == \"S\" &&  " + vSplitComparaciones[0] + " < " + vSplitComparaciones[1] + ")";
+                            vDatoAuxQueryPart = vDatoAuxQueryPart + " || (codlinea != \"S\" &&  rubro.CompareTo(" + vSplitComparaciones[1] + ") < 0";
                         }
 
                         CondResultado vRecursiveResult = ParsearYEvaluarCondicion(vDatoAuxQueryPart, pEntidadBase, pNombreEntidad, pEvaluar, pPosicion, false, pVieneEntidadBaseNull, pSintaxis, pGetQuery, pAliasEntidadBase, (vPedazoQuery + " and "), pCamposJoin);
@@ -666,13 +664,13 @@ namespace CondicionesLib
                     {
                         if (vSplitComparaciones[1].Trim(' ')[0] != '#')/* Si no terminan con # son fechas */
                         {
-                            vCond = vCond.Replace(vSplitComparaciones[1].Trim(' ').Substring(0, vSplitComparaciones[1].Trim(' ').Length), "DateTime.Parse(\"" + vSplitComparaciones[1].Trim(' ').Substring(0, 4) + "-" + vSplitComparaciones[1].Trim(' ').Substring(4, 2) + "-" + vSplitComparaciones[1].Trim(' ').Substring(6, 2) + "\")");
+                            vCond = vCond.Replace(vSplitComparaciones[1].Trim(' '), "DateTime.Parse(\"" + vSplitComparaciones[1].Trim(' ').Substring(0, 4) + "-" + vSplitComparaciones[1].Trim(' ').Substring(4, 2) + "-" + vSplitComparaciones[1].Trim(' ').Substring(6, 2) + "\")");
                         }
                         else
                         {
                             /* Es una condicion y tenemos q agarrar y Evaluar para sacar la fecha */
                             string vFecha = ((DateTime)GetRutinaCondicion(vSplitComparaciones[1]).Evaluar(pEntidadBase)).ToString("yyyy-MM-dd");
-                            vCond = vCond.Replace(vSplitComparaciones[1].Trim(' ').Substring(0, vSplitComparaciones[1].Trim(' ').Length), "DateTime.Parse(\"" + vFecha + "\")");
+                            vCond = vCond.Replace(vSplitComparaciones[1].Trim(' '), "DateTime.Parse(\"" + vFecha + "\")");
                         }
                     }
 
@@ -895,7 +893,7 @@ namespace CondicionesLib
                                 /* Only left part */
                                 string[] vOperadores = { "==", "!=", "<", "<=", ">=", ">" };
                                 string[] vResultadoOperadores = vCond.Split(vOperadores, StringSplitOptions.None);
-                                vCompiled.StringToParse = vCond.Replace(vResultadoOperadores[0].Trim(), "''"); ;
+                                vCompiled.StringToParse = vCond.Replace(vResultadoOperadores[0].Trim(), "''");
                                 vCompiled.TypeRegistry = vRegistry;
                             }
                             else
@@ -916,7 +914,6 @@ namespace CondicionesLib
                         if (pEvaluar)
                         {
                             object result = vCompiled.Eval();
-                            result.ToString();
                             if (result.ToString() == "True")
                             {
                                 continue;
