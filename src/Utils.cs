@@ -121,7 +121,7 @@ namespace CondicionesLib
                 pParametros.Add("facturas_linea");
                 foreach (var campo in ListaCampos) {                    
                     Tuple<string, string> nombreCampoRutinaCampoBase = null;
-                    bool isCampoBaseOConversion = GetConversionCampoCondicionPsig6Psig7(campo.ToString(), out nombreCampoRutinaCampoBase);
+                    bool isCampoBaseOConversion = GetConversionCampoCondicionPsig6Psig7(campo, out nombreCampoRutinaCampoBase);
                     if (isCampoBaseOConversion) {
                         // Once any virtual_linea field is present, every converted field is
                         // accepted as a line field, including header ones.
@@ -151,7 +151,7 @@ namespace CondicionesLib
                 foreach (var campo in ListaCampos)
                 {
                     Tuple<string, string> nombreCampoRutinaCampoBase = null;
-                    bool isCampoBaseOConversion = GetConversionCampoCondicionPsig6Psig7(campo.ToString(), out nombreCampoRutinaCampoBase);
+                    bool isCampoBaseOConversion = GetConversionCampoCondicionPsig6Psig7(campo, out nombreCampoRutinaCampoBase);
                     if (isCampoBaseOConversion) {
                         if (nombreCampoRutinaCampoBase.Item1.Equals("facturas_enlaces")) {
                             pParametros.Add(nombreCampoRutinaCampoBase.Item2);
@@ -175,7 +175,7 @@ namespace CondicionesLib
                 foreach (var campo in ListaCampos)
                 {
                     Tuple<string, string> nombreCampoRutinaCampoBase = null;
-                    bool isCampoBaseOConversion = GetConversionCampoCondicionPsig6Psig7(campo.ToString(), out nombreCampoRutinaCampoBase);
+                    bool isCampoBaseOConversion = GetConversionCampoCondicionPsig6Psig7(campo, out nombreCampoRutinaCampoBase);
                     if (isCampoBaseOConversion) {
                         if (nombreCampoRutinaCampoBase.Item1.Equals("creditos_lin")) {
                             pParametros.Add(nombreCampoRutinaCampoBase.Item2);
@@ -201,7 +201,7 @@ namespace CondicionesLib
                 foreach (var campo in ListaCampos)
                 {
                     Tuple<string, string> nombreCampoRutinaCampoBase = null;
-                    bool isCampoBaseOConversion = GetConversionCampoCondicionPsig6Psig7(campo.ToString(), out nombreCampoRutinaCampoBase);
+                    bool isCampoBaseOConversion = GetConversionCampoCondicionPsig6Psig7(campo, out nombreCampoRutinaCampoBase);
                     if (isCampoBaseOConversion) {
                         if (nombreCampoRutinaCampoBase.Item1.Equals("virtual_cabezal") || nombreCampoRutinaCampoBase.Item1.Equals("facturas_cabezal") ){
                             pParametros.Add(nombreCampoRutinaCampoBase.Item2);
@@ -246,7 +246,7 @@ namespace CondicionesLib
                 for (int j = 1; j <= pCantFilas; j++)
                 {
                     var decisionTableRow = mUnitOfWork.Repository<PSIGDatos.condiciones_lin>().
-                        Where(c => c.condicion == pCondicion && c.diferenciador == @i && c.fila == @j).ToList().FirstOrDefault();
+                        Where(c => c.condicion == pCondicion && c.diferenciador == i && c.fila == j).FirstOrDefault();
 
                     string comparador = "";
 
