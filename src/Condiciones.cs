@@ -395,10 +395,9 @@ namespace CondicionesLib
                     }
                     /**********PARTE PARA COMPARAR ATRIBUTOS DE TABLAS RELACIONADAS***********/
 
-                    Object vClave = pEntidadBase;
                     /* Inicializamos el Registry sobre el cual el compilador va a buscar tipos */
                     TypeRegistry vRegistry = new TypeRegistry();
-                    vRegistry.RegisterSymbol(pNombreEntidad, vClave);
+                    vRegistry.RegisterSymbol(pNombreEntidad, pEntidadBase);
                     CompiledExpression vCompiled = new CompiledExpression();
 
                     string vCond;
@@ -489,10 +488,10 @@ namespace CondicionesLib
                                 return (new CondResultado() { resultado = 0, posicion = pPosicion, mensaje = "" });
                             }
                         }
-                        string[] operadores = { "==", "!=", "<=", "<", ">=", ">" };
-                        string[] operadoresYLuego = vCond.Split(operadores, StringSplitOptions.None);
+                        string[] vOperadores = { "==", "!=", "<=", "<", ">=", ">" };
+                        string[] vResultadoOperadores = vCond.Split(vOperadores, StringSplitOptions.None);
 
-                        if (operadoresYLuego.Count() > 1)
+                        if (vResultadoOperadores.Count() > 1)
                         {
                             PSIGDatos.entidadpsig vEntidadpsig = mAmbienteDeEjecucion.ContextEmpresa.entidadpsig.Where(x => x.entidad == pNombreEntidad).FirstOrDefault();
                             if (vEntidadpsig == null)
@@ -505,9 +504,9 @@ namespace CondicionesLib
                             string vNombreCampo = null;
                             foreach (CMCampoPSIG vCampoMetadata in vPsigEntidad.Campos)
                             {
-                                if (operadoresYLuego[0].Trim(' ').IndexOf(".CompareTo") != -1)
+                                if (vResultadoOperadores[0].Trim(' ').IndexOf(".CompareTo") != -1)
                                 {
-                                    if (vCampoMetadata.NombreCampo.ToLowerInvariant() == operadoresYLuego[0].Trim(' ').Substring(0, operadoresYLuego[0].Trim(' ').IndexOf(".CompareTo")).ToLowerInvariant())
+                                    if (vCampoMetadata.NombreCampo.ToLowerInvariant() == vResultadoOperadores[0].Trim(' ').Substring(0, vResultadoOperadores[0].Trim(' ').IndexOf(".CompareTo")).ToLowerInvariant())
                                     {
                                         vCampoExiste = true;
                                         vNombreCampo = vCampoMetadata.NombreCampo.ToLowerInvariant();
@@ -516,7 +515,7 @@ namespace CondicionesLib
                                     continue;
                                 }
 
-                                if (vCampoMetadata.NombreCampo.ToLowerInvariant() == operadoresYLuego[0].Trim(' ').ToLowerInvariant())
+                                if (vCampoMetadata.NombreCampo.ToLowerInvariant() == vResultadoOperadores[0].Trim(' ').ToLowerInvariant())
                                 {
                                     vCampoExiste = true;
                                     vNombreCampo = vCampoMetadata.NombreCampo.ToLowerInvariant();
@@ -526,7 +525,7 @@ namespace CondicionesLib
 
                             if (!vCampoExiste)
                             {
-                                return (new CondResultado() { resultado = -1, posicion = pPosicion, mensaje = "El campo: " + operadoresYLuego[0].Trim(' ') + " no existe en la entidad " + pNombreEntidad });
+                                return (new CondResultado() { resultado = -1, posicion = pPosicion, mensaje = "El campo: " + vResultadoOperadores[0].Trim(' ') + " no existe en la entidad " + pNombreEntidad });
                             }
 
                             if (pGetQuery)
@@ -539,11 +538,11 @@ namespace CondicionesLib
 
                                 if (!(string.IsNullOrEmpty(pAliasEntidadBase)))
                                 {
-                                    vPedazoQuery = vPedazoQuery + " " + pAliasEntidadBase + "." + vNombreCampo + " " + GetOperadorQuery(vOperador) + " " + operadoresYLuego[1].Trim();
+                                    vPedazoQuery = vPedazoQuery + " " + pAliasEntidadBase + "." + vNombreCampo + " " + GetOperadorQuery(vOperador) + " " + vResultadoOperadores[1].Trim();
                                 }
                                 else
                                 {
-                                    vPedazoQuery = vPedazoQuery + " exists ( SELECT 1 from " + pNombreEntidad + " where " + pCamposJoin + " and " + pNombreEntidad + "." + vNombreCampo + " " + GetOperadorQuery(vOperador) + " " + (operadoresYLuego[1].Trim()) + " ) ";
+                                    vPedazoQuery = vPedazoQuery + " exists ( SELECT 1 from " + pNombreEntidad + " where " + pCamposJoin + " and " + pNombreEntidad + "." + vNombreCampo + " " + GetOperadorQuery(vOperador) + " " + (vResultadoOperadores[1].Trim()) + " ) ";
                                 }
                             }
                             continue;
