@@ -6,8 +6,8 @@ namespace CondicionesLib
     public class CondResultado
     {
         /// <summary>
-        /// Zero means success; any other value marks an error, and posicion and mensaje then
-        /// describe it.
+        /// 1 when the condition holds (or its syntax is right), 0 when it does not hold, -1 on an
+        /// error, which posicion and mensaje then describe.
         /// </summary>
         public int resultado;       //si es diferente de cero hubo error
         public int posicion;        //en qué posición está el error

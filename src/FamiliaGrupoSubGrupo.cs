@@ -1,7 +1,7 @@
 namespace CondicionesLib
 {
     /// <summary>
-    /// Holds a family, group and subgroup code as three plain integers.
+    /// Holds the lengths of the family, group and subgroup parts of a familia code, as parstk gives them.
     /// </summary>
     public class FamiliaGrupoSubGrupo
     {
