@@ -85,15 +85,15 @@ namespace CondicionesEjemplo
             facturas_cabezal vFactura2 = vAmbiente.ContextEmpresa.facturas_cabezal.Single(x => x.numero == 2);
 
             string vWhere = FactoryCondiciones.GetManejadorCondicion().GetWhereCondicion("DOLARES", "fc", vAmbiente);
-            Console.WriteLine("J1 WHERE de DOLARES:" + vWhere + "-> " + vAmbiente.ContextEmpresa.Database.SqlQuery<int>("SELECT count(*) FROM facturas_cabezal fc WHERE" + vWhere).Single() + " factura(s)");
-            Console.WriteLine("J2 Evaluar DOLARES: factura 1 = " + Texto(vCondiciones.Evaluar(vAmbiente, "DOLARES", vFactura1)) + ", factura 2 = " + Texto(vCondiciones.Evaluar(vAmbiente, "DOLARES", vFactura2)));
-            Console.WriteLine("J3 Evaluar [facturas_cabezal()].[facturas_enlaces(fila=1)].tipodocrel == 'R' && Familia == '01' en la línea de la factura 1: "
+            Console.WriteLine("WHERE de DOLARES:" + vWhere + "-> " + vAmbiente.ContextEmpresa.Database.SqlQuery<int>("SELECT count(*) FROM facturas_cabezal fc WHERE" + vWhere).Single() + " factura(s)");
+            Console.WriteLine("Evaluar DOLARES: factura 1 = " + Texto(vCondiciones.Evaluar(vAmbiente, "DOLARES", vFactura1)) + ", factura 2 = " + Texto(vCondiciones.Evaluar(vAmbiente, "DOLARES", vFactura2)));
+            Console.WriteLine("Evaluar [facturas_cabezal()].[facturas_enlaces(fila=1)].tipodocrel == 'R' && Familia == '01' en la línea de la factura 1: "
                 + Texto(vCondiciones.Evaluar("[facturas_cabezal()].[facturas_enlaces(fila=1)].tipodocrel == 'R' && Familia == '01'", vAmbiente.ContextEmpresa.facturas_linea.First(), "facturas_linea")));
             facturas_cabezal vSinEnlaces = new facturas_cabezal() { fecha = mFecha, tipodoc = "FA", numero = 3 };
-            Console.WriteLine("J4 Evaluar con la base del sistema, enlaces de la factura 3: " + Texto(vCondiciones.Evaluar(vSistema, "[facturas_enlaces(fila=1)].tipodocrel == 'R'", vSinEnlaces, "facturas_cabezal")));
-            Console.WriteLine("J5 Sintaxis: moneda == 'USD' -> " + Texto(vCondiciones.Sintaxis("moneda == 'USD'", "facturas_cabezal", "facturas_cabezal"))
+            Console.WriteLine("Evaluar con la base del sistema, enlaces de la factura 3: " + Texto(vCondiciones.Evaluar(vSistema, "[facturas_enlaces(fila=1)].tipodocrel == 'R'", vSinEnlaces, "facturas_cabezal")));
+            Console.WriteLine("Sintaxis: moneda == 'USD' -> " + Texto(vCondiciones.Sintaxis("moneda == 'USD'", "facturas_cabezal", "facturas_cabezal"))
                 + "; moneda == 'USD' && color == 'rojo' -> " + Texto(vCondiciones.Sintaxis("moneda == 'USD' && color == 'rojo'", "facturas_cabezal", "facturas_cabezal")));
-            Console.WriteLine("J6 Factura 1: moneda " + vCondiciones.ObtenerFacturasCabezal(mFecha, "FA", 1).moneda
+            Console.WriteLine("Factura 1: moneda " + vCondiciones.ObtenerFacturasCabezal(mFecha, "FA", 1).moneda
                 + ", líneas " + vCondiciones.ObtenerFacturasLineas(mFecha, "FA", 1).Count + ", créditos " + vCondiciones.ObtenerCreditosLin(mFecha, "FA", 1).Count
                 + ", enlaces " + vCondiciones.ObtenerFacturasEnlaces(mFecha, "FA", 1).Count);
 
@@ -103,13 +103,13 @@ namespace CondicionesEjemplo
             vCondiciones.EjecutarConsultaUpdate("NUEVA", "Nueva cambiada", "facturas_cabezal", "cliente == 'C2'");
             vCondiciones.EjecutarConsultaDelete("BORRAR");
             condicion vNueva = vUtils.GetCondicion("NUEVA");
-            Console.WriteLine("J7 NUEVA: " + vNueva.descripcion + " / " + vNueva.stringcondicion + "; existe BORRAR: " + vUtils.ExisteCondicion("BORRAR"));
+            Console.WriteLine("NUEVA: " + vNueva.descripcion + " / " + vNueva.stringcondicion + "; existe BORRAR: " + vUtils.ExisteCondicion("BORRAR"));
 
             condicion vConvertida = vUtils.GetCondicion7FromCondicion6("VIEJA");
             vCondiciones.EjecutarConsultaInsert(vConvertida.codigo, vConvertida.descripcion, vConvertida.entidadbase, vConvertida.stringcondicion);
-            Console.WriteLine("J8 VIEJA convertida: " + vConvertida.entidadbase + " / " + vConvertida.stringcondicion + "; factura 1 = " + Texto(vCondiciones.Evaluar(vAmbiente, "VIEJA", vFactura1))
+            Console.WriteLine("VIEJA convertida: " + vConvertida.entidadbase + " / " + vConvertida.stringcondicion + "; factura 1 = " + Texto(vCondiciones.Evaluar(vAmbiente, "VIEJA", vFactura1))
                 + ", factura 2 = " + Texto(vCondiciones.Evaluar(vAmbiente, "VIEJA", vFactura2)));
-            Console.WriteLine("J9 EXPO con la rutina #ESEXPORTACION: factura 1 = " + Texto(vCondiciones.Evaluar(vAmbiente, "EXPO", vFactura1)) + ", factura 2 = " + Texto(vCondiciones.Evaluar(vAmbiente, "EXPO", vFactura2))
+            Console.WriteLine("EXPO con la rutina #ESEXPORTACION: factura 1 = " + Texto(vCondiciones.Evaluar(vAmbiente, "EXPO", vFactura1)) + ", factura 2 = " + Texto(vCondiciones.Evaluar(vAmbiente, "EXPO", vFactura2))
                 + "; WHERE:" + FactoryCondiciones.GetManejadorCondicion().GetWhereCondicion("EXPO", "fc", vAmbiente));
         }
     }
